@@ -40,6 +40,9 @@ namespace PelviLor
       timer.Dispose(sync);
       sync.WaitOne();
       sync.Close();
+      // Mono signals the handle without waiting for a running callback; CallbackProc holds
+      // locker while DoTask runs, so taking it waits for that DoTask too.
+      lock (locker) { }
 
       Started = false;
     }

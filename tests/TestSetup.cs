@@ -1,0 +1,4 @@
+using Xunit;
+
+// Several tests share the registry, the event log and timing; they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
