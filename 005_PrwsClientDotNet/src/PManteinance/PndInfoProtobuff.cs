@@ -20,9 +20,9 @@ namespace PManteinance
     }
 
     #region IExtensible/discriminator
-    private global::ProtoBuf.IExtension extensionObject;
     [global::System.Xml.Serialization.XmlIgnore]
     [global::System.ComponentModel.Browsable(false)]
+    private global::ProtoBuf.IExtension extensionObject;
     global::ProtoBuf.IExtension global::ProtoBuf.IExtensible.GetExtensionObject(bool createIfMissing)
       { return global::ProtoBuf.Extensible.GetExtensionObject(ref extensionObject, createIfMissing); }
     #endregion
@@ -75,14 +75,21 @@ namespace PManteinance
       }
 
       #region IExtensible/discriminator
-      private global::ProtoBuf.IExtension extensionObject;
       [global::System.Xml.Serialization.XmlIgnore]
       [global::System.ComponentModel.Browsable(false)]
+      private global::ProtoBuf.IExtension extensionObject;
       global::ProtoBuf.IExtension global::ProtoBuf.IExtensible.GetExtensionObject(bool createIfMissing)
         { return global::ProtoBuf.Extensible.GetExtensionObject(ref extensionObject, createIfMissing); }
       #endregion
     }
 
+    #region IExtensible/discriminator
+    [global::System.Xml.Serialization.XmlIgnore]
+    [global::System.ComponentModel.Browsable(false)]
+    private global::ProtoBuf.IExtension extensionObject;
+    global::ProtoBuf.IExtension global::ProtoBuf.IExtensible.GetExtensionObject(bool createIfMissing)
+      { return global::ProtoBuf.Extensible.GetExtensionObject(ref extensionObject, createIfMissing); }
+    #endregion
   }
 
   [global::System.Serializable, global::ProtoBuf.ProtoContract(Name=@"PendingCommandsQuery")]
@@ -102,9 +109,9 @@ namespace PManteinance
     }
 
     #region IExtensible/discriminator
-    private global::ProtoBuf.IExtension extensionObject;
     [global::System.Xml.Serialization.XmlIgnore]
     [global::System.ComponentModel.Browsable(false)]
+    private global::ProtoBuf.IExtension extensionObject;
     global::ProtoBuf.IExtension global::ProtoBuf.IExtensible.GetExtensionObject(bool createIfMissing)
       { return global::ProtoBuf.Extensible.GetExtensionObject(ref extensionObject, createIfMissing); }
     #endregion
@@ -160,14 +167,21 @@ namespace PManteinance
       }
 
       #region IExtensible/discriminator
-      private global::ProtoBuf.IExtension extensionObject;
       [global::System.Xml.Serialization.XmlIgnore]
       [global::System.ComponentModel.Browsable(false)]
+      private global::ProtoBuf.IExtension extensionObject;
       global::ProtoBuf.IExtension global::ProtoBuf.IExtensible.GetExtensionObject(bool createIfMissing)
         { return global::ProtoBuf.Extensible.GetExtensionObject(ref extensionObject, createIfMissing); }
       #endregion
     }
 
+    #region IExtensible/discriminator
+    [global::System.Xml.Serialization.XmlIgnore]
+    [global::System.ComponentModel.Browsable(false)]
+    private global::ProtoBuf.IExtension extensionObject;
+    global::ProtoBuf.IExtension global::ProtoBuf.IExtensible.GetExtensionObject(bool createIfMissing)
+      { return global::ProtoBuf.Extensible.GetExtensionObject(ref extensionObject, createIfMissing); }
+    #endregion
   }
 
 }

@@ -12,6 +12,8 @@ namespace PRWS
     private uint? _module = null;
     private uint _fn;
     private byte[] _version;
+    [global::System.Xml.Serialization.XmlIgnore]
+    [global::System.ComponentModel.Browsable(false)]
     private global::ProtoBuf.IExtension extensionObject;
 
     public Header() {}
@@ -84,8 +86,6 @@ namespace PRWS
     private void Resetversion() { this.versionSpecified = false; }
 
     #region IExtensible/discriminator
-    [global::System.Xml.Serialization.XmlIgnore]
-    [global::System.ComponentModel.Browsable(false)]
     global::ProtoBuf.IExtension global::ProtoBuf.IExtensible.GetExtensionObject(bool createIfMissing)
       { return global::ProtoBuf.Extensible.GetExtensionObject(ref extensionObject, createIfMissing); }
     #endregion
