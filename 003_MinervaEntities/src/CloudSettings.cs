@@ -217,7 +217,7 @@ namespace MinervaEntities
             // PEExclusions, Language, LockdownCacheId and the three blacklist fields must be
             // non-null, and so must CacheRefreshSettings, or this method throws part-way and
             // leaves the registry partly written.
-            using (RegistryKey entryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\ObvoVik\\MelvoRo\\Minerva", true))
+            using (RegistryKey entryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Constants.MinervaRegKey, true))
             {
                 string namesBlackList = "";
                 string md5sBlackList = "";
@@ -272,7 +272,7 @@ namespace MinervaEntities
         /// </summary>
         public void SaveToRegistryDeepHardening()
         {
-            using (RegistryKey entryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\ObvoVik\\MelvoRo\\Minerva", true))
+            using (RegistryKey entryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Constants.MinervaRegKey, true))
             {
                 DeepHardeningConfiguration cfgDeepHardening = DeepHardeningConfiguration.DeserializeFromBase64(this.deepHardeningConfigurationStr);
                 cfgDeepHardening.SaveToRegistry(entryKey);
@@ -286,7 +286,7 @@ namespace MinervaEntities
         public static CloudSettings ReadFromRegistry()
         {
             CloudSettings currentConfiguration = new CloudSettings();
-            using (RegistryKey entryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\ObvoVik\\MelvoRo\\Minerva"))
+            using (RegistryKey entryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Constants.MinervaRegKey))
             {
                 string namesBlackListOfuscate;
                 string md5sBlackListOfuscate;

@@ -40,7 +40,7 @@ namespace MinervaEntities
         {
             try
             {
-                using (RegistryKey minerva = Registry.LocalMachine.OpenSubKey("Software\\Northwind Systems\\Northwind Labs\\Minerva"))
+                using (RegistryKey minerva = Registry.LocalMachine.OpenSubKey(Constants.MinervaRegKey))
                 {
                     string sLastTime = (string)minerva.GetValue(sLastDate);
                     if (!string.IsNullOrEmpty(sLastTime))
@@ -68,7 +68,7 @@ namespace MinervaEntities
         {
             try
             {
-                using (RegistryKey minerva = Registry.LocalMachine.OpenSubKey("Software\\Northwind Systems\\Northwind Labs\\Minerva", true))
+                using (RegistryKey minerva = Registry.LocalMachine.OpenSubKey(Constants.MinervaRegKey, true))
                 {
                     minerva.SetValue(sLastDate, time.ToString(), RegistryValueKind.String);
                 }
@@ -83,7 +83,7 @@ namespace MinervaEntities
         {
             try
             {
-                using (RegistryKey minerva = Registry.LocalMachine.OpenSubKey("Software\\Northwind Systems\\Northwind Labs\\Minerva", true))
+                using (RegistryKey minerva = Registry.LocalMachine.OpenSubKey(Constants.MinervaRegKey, true))
                 {
                     minerva.DeleteValue(sLastDate);
                 }

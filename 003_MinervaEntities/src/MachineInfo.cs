@@ -42,7 +42,7 @@ namespace MinervaEntities
         public static MachineInfo GetMachineInfo(string muid)
         {
             MachineInfo mi = new MachineInfo();
-            using (RegistryKey minerva = Registry.LocalMachine.OpenSubKey("Software\\Northwind Systems\\Northwind Labs\\Minerva"))
+            using (RegistryKey minerva = Registry.LocalMachine.OpenSubKey(Constants.MinervaRegKey))
             {
                 if (minerva == null)
                 {

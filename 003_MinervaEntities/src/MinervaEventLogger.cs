@@ -29,7 +29,7 @@ namespace MinervaEntities
             source = _source;
             try
             {
-                using (RegistryKey keyLogSetup = Registry.LocalMachine.OpenSubKey("Software\\Panda Security\\Panda Research\\Minerva"))
+                using (RegistryKey keyLogSetup = Registry.LocalMachine.OpenSubKey(Constants.MinervaRegKey))
                 {
                     if (keyLogSetup != null)
                     {

@@ -38,7 +38,7 @@ namespace MinervaEntities
 
         public static void SaveRegistry(ServiceLevel level, UserType type)
         {
-            using (var minerva = Registry.LocalMachine.OpenSubKey(@"Software\Northwind Systems\Northwind Labs\Minerva", true))
+            using (var minerva = Registry.LocalMachine.OpenSubKey(Constants.MinervaRegKey, true))
             {
                 minerva.SetValue("PUSServiceLevel", (int)level, RegistryValueKind.DWord);
                 minerva.SetValue("PUSUserType", (int)type, RegistryValueKind.DWord);
@@ -51,7 +51,7 @@ namespace MinervaEntities
 
             int? level = 0;
             int? usertype = 0;
-            using (var minerva = Registry.LocalMachine.OpenSubKey(@"Software\Northwind Systems\Northwind Labs\Minerva"))
+            using (var minerva = Registry.LocalMachine.OpenSubKey(Constants.MinervaRegKey))
             {
                 level = (int?)minerva.GetValue("PUSServiceLevel");
                 usertype = (int?)minerva.GetValue("PUSUserType");

@@ -24,7 +24,7 @@ namespace MinervaEntities
 
         public void SaveIntoRegistry()
         {
-            using (RegistryKey minerva = Registry.LocalMachine.OpenSubKey("Software\\Northwind Systems\\Northwind Labs\\Minerva", true))
+            using (RegistryKey minerva = Registry.LocalMachine.OpenSubKey(Constants.MinervaRegKey, true))
             {
                 if (minerva == null)
                 {
@@ -42,7 +42,7 @@ namespace MinervaEntities
 
         public static ProxySettings ReadFromRegistry()
         {
-            using (RegistryKey minerva = Registry.LocalMachine.OpenSubKey("Software\\Northwind Systems\\Northwind Labs\\Minerva"))
+            using (RegistryKey minerva = Registry.LocalMachine.OpenSubKey(Constants.MinervaRegKey))
             {
                 if (minerva == null)
                 {

@@ -96,7 +96,7 @@ namespace BlockUnknown
         {
             try
             {
-                string subKey = "Software\\ObvoVik\\MelvoRo\\Minerva\\BlockUnknown";
+                string subKey = MinervaEntities.Constants.MinervaRegKey + "\\BlockUnknown";
                 using (RegistryKey entryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(subKey, true))
                 {
                     // Separator is read first because every list below is split with it. If a
@@ -142,7 +142,7 @@ namespace BlockUnknown
         {
             try
             {
-                string subKey = "Software\\ObvoVik\\MelvoRo\\Minerva\\BlockUnknown";
+                string subKey = MinervaEntities.Constants.MinervaRegKey + "\\BlockUnknown";
                 // This is opened and created in two steps because the key returned by CreateSubKey
                 // is not kept. The second OpenSubKey is what gets write access.
                 using (RegistryKey entryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(subKey, true))
