@@ -208,8 +208,9 @@ namespace MinervaCache
                     if (Lista != null)
                     {
                         bretval = true;
-                        // Items are added from last to first.
-                        for (Int32 i = Lista.Count - 1; i >= 0; i--)
+                        // Items are added in the saved order, least recently added first, so the
+                        // trim still drops the oldest after a load.
+                        for (Int32 i = 0; i < Lista.Count; i++)
                         {
                             MinervaNOPEItemRWL itNOPE = new MinervaNOPEItemRWL(Lista[i]);
                             this.Add(itNOPE.Sign, itNOPE);
