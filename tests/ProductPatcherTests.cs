@@ -45,7 +45,6 @@ namespace Security.Tests
             File.WriteAllText(Path.Combine(package, "agent.dll"), "new agent");
             File.WriteAllText(Path.Combine(package, "sub", "rules.xml"), "new rules");
             string zip = Path.Combine(dir, "update.zip");
-            new FastZip().CreateZip(zip, package, true, null);
             new FastZip { Password = "PACKAGE_PASSWORD" }.CreateZip(zip, package, true, null);
 
             string product = Path.Combine(dir, "PRODUCT");
