@@ -150,7 +150,7 @@ int SHGetFolderPath(void *hwndOwner, int folder, intptr_t token, uint32_t flags,
 {
     (void)hwndOwner; (void)token; (void)flags;
     switch (folder) {
-    case 0x05: user_folder(path, NULL, ""); break;                                /* MYDOCUMENTS */
+    case 0x05:                                                                    /* MYDOCUMENTS */
     case 0x28: user_folder(path, NULL, ""); break;                                /* PROFILE */
     case 0x0D: user_folder(path, NULL, "/Music"); break;                          /* MYMUSIC */
     case 0x0E: user_folder(path, NULL, "/Videos"); break;                         /* MYVIDEO */
@@ -224,33 +224,31 @@ static char *read_file(const char *path)
     return text;
 }
 
-/* Writes text with the XML escapes that Mono's values.xml uses. */
+/* The XML escapes that Mono's values.xml uses. */
+static const char *escape_names[] = { "&lt;", "&gt;", "&amp;", "&quot;", "&apos;" };
+static const char escape_chars[] = "<>&\"'";
+
 static void put_escaped(FILE *f, const char *text)
 {
     for (; *text; text++) {
-        switch (*text) {
-        case '<': fputs("&lt;", f); break;
-        case '>': fputs("&gt;", f); break;
-        case '&': fputs("&amp;", f); break;
-        case '"': fputs("&quot;", f); break;
-        case '\'': fputs("&apos;", f); break;
-        default: fputc(*text, f);
-        }
+        const char *c = strchr(escape_chars, *text);
+        if (c != NULL)
+            fputs(escape_names[c - escape_chars], f);
+        else
+            fputc(*text, f);
     }
 }
 
 /* Undoes those escapes in place over [start, end), returning the new length. */
 static size_t unescape(char *start, const char *end)
 {
-    static const char *names[] = { "&lt;", "&gt;", "&amp;", "&quot;", "&apos;" };
-    static const char chars[] = "<>&\"'";
     char *o = start;
     for (const char *p = start; p < end; ) {
         int done = 0;
         for (int i = 0; i < 5 && !done; i++) {
-            size_t l = strlen(names[i]);
-            if ((size_t)(end - p) >= l && strncmp(p, names[i], l) == 0) {
-                *o++ = chars[i];
+            size_t l = strlen(escape_names[i]);
+            if ((size_t)(end - p) >= l && strncmp(p, escape_names[i], l) == 0) {
+                *o++ = escape_chars[i];
                 p += l;
                 done = 1;
             }

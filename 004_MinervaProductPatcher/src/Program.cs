@@ -15,9 +15,10 @@ namespace MinervaProductPatcher
         {
             try
             {
-                string updateDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                string self = Assembly.GetExecutingAssembly().Location;
+                string updateDir = Path.GetDirectoryName(self);
                 string productDir = args.Length > 0 ? args[0] : Path.GetDirectoryName(updateDir);
-                string ownName = Path.GetFileNameWithoutExtension(Assembly.GetExecutingAssembly().Location) + ".";
+                string ownName = Path.GetFileNameWithoutExtension(self) + ".";
 
                 foreach (string newFile in Directory.GetFiles(updateDir, "*", SearchOption.AllDirectories))
                 {
