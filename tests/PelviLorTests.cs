@@ -55,6 +55,33 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void NoDoTaskRunsAfterStopReturnsWhileTicksWaitInABusyPool()
+        {
+            SlowTask task = new SlowTask();
+            task.Begin(0, 20);
+            WaitFor(() => task.Runs >= 3);
+
+            // Work that holds every pool thread, so that ticks queue up behind it.
+            int busy = 4 * Environment.ProcessorCount + 4;
+            for (int i = 0; i < busy; i++)
+                ThreadPool.QueueUserWorkItem(_ => Thread.Sleep(300));
+            Thread.Sleep(200);
+            task.Stop();
+            int runs = task.Runs;
+
+            // The pool takes work in order: once this work is done, the ticks queued before
+            // Stop have been taken too.
+            using (CountdownEvent drained = new CountdownEvent(busy))
+            {
+                for (int i = 0; i < busy; i++)
+                    ThreadPool.QueueUserWorkItem(_ => drained.Signal());
+                Assert.True(drained.Wait(30000));
+            }
+            Thread.Sleep(100);
+            Assert.Equal(runs, task.Runs);
+        }
+
+        [Fact]
         public void ExceptionFromDoTaskReachesExceptionRaised()
         {
             SlowTask task = new SlowTask { ToThrow = new InvalidDataException("boom") };

@@ -24,9 +24,10 @@ namespace PelviLor
       if (Started)
         throw new InvalidOperationException("The background task is already started.");
 
+      // Started is set first, so CallbackProc does not drop a tick that is due at once.
+      Started = true;
       // due and period are in milliseconds; a period of Timeout.Infinite runs once.
       timer = new Timer(CallbackProc, param, due, period);
-      Started = true;
     }
 
     public virtual void Stop()
@@ -40,11 +41,11 @@ namespace PelviLor
       timer.Dispose(sync);
       sync.WaitOne();
       sync.Close();
-      // Mono signals the handle without waiting for a running callback; CallbackProc holds
-      // locker while DoTask runs, so taking it waits for that DoTask too.
-      lock (locker) { }
-
-      Started = false;
+      // Mono signals the handle without waiting for a running callback and still delivers
+      // ticks queued before the dispose. CallbackProc holds locker while DoTask runs, so taking
+      // it waits for that DoTask too, and a tick that enters after it finds the task stopped.
+      lock (locker)
+        Started = false;
     }
 
     private void CallbackProc(Object state)
@@ -55,6 +56,9 @@ namespace PelviLor
 
       try
       {
+        if (!Started)
+          return;
+
         try
         {
           DoTask();
