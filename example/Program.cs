@@ -35,20 +35,21 @@ namespace SecurityExample
                     saved.Language, saved.ServiceLevel, saved.CacheRefreshSettings);
 
                 string[] files = Directory.GetFiles(args[0]);
-                foreach (string file in files)
-                    Console.WriteLine("PelviLor: MD5 of {0} is {1}", Path.GetFileName(file), Misc.CalculateMD5OfFile(file));
+                string[] md5s = Array.ConvertAll(files, Misc.CalculateMD5OfFile);
+                for (int i = 0; i < files.Length; i++)
+                    Console.WriteLine("PelviLor: MD5 of {0} is {1}", Path.GetFileName(files[i]), md5s[i]);
 
                 string cacheFile = Path.Combine(Path.GetTempPath(), "SecurityExample-nope.cache");
                 ClassificationsNOPECache cache = new ClassificationsNOPECache(1000);
-                foreach (string file in files)
-                    cache.Add(new MinervaNOPEItemRWL(new MinervaNOPEItem { Sign = Transformer.HexStringToByteArray(Misc.CalculateMD5OfFile(file)), Type = KDelivery.Classification.GW }));
+                foreach (string md5 in md5s)
+                    cache.Add(new MinervaNOPEItemRWL(new MinervaNOPEItem { Sign = Transformer.HexStringToByteArray(md5), Type = KDelivery.Classification.GW }));
                 cache.SaveToDisk(cacheFile);
                 cache.End();
                 ClassificationsNOPECache loaded = new ClassificationsNOPECache(1000);
                 Console.WriteLine("MinervaCache: {0} signatures saved to {1}; loaded back: {2}, {3} items", cache.Count, cacheFile, loaded.LoadFromDisk(cacheFile), loaded.Count);
                 loaded.End();
 
-                PRWS.Header header = new PRWS.Header { muid = Transformer.HexStringToByteArray(Misc.CalculateMD5OfFile(files[0])), product = 1, fn = 2 };
+                PRWS.Header header = new PRWS.Header { muid = Transformer.HexStringToByteArray(md5s[0]), product = 1, fn = 2 };
                 MemoryStream wire = new MemoryStream();
                 Serializer.Serialize(wire, header);
                 wire.Position = 0;
