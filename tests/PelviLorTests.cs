@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -232,6 +234,11 @@ namespace Security.Tests
             loaded.LoadFromDisk(file);
             Assert.Equal(new[] { 4, 1, 3 }, loaded.GetValueEnumerator().ToArray());
             Assert.Throws<KeyNotFoundException>(() => loaded.Remove("b"));
+
+            // A file that holds another type is refused while it is read, not built and then cast.
+            using (FileStream f = File.Create(file))
+                new BinaryFormatter().Serialize(f, new List<string> { "b" });
+            Assert.Throws<SerializationException>(() => loaded.LoadFromDisk(file));
         }
     }
 

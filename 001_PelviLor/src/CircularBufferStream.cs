@@ -130,10 +130,11 @@ namespace PelviLor {
                     if(WaitHandle.WaitAny(readWaitHandles) >= 1) // some thread want to terminate this waiting
                         return count - leftCount; // return amount of copied bytes
                 }
-                int partCount = Math.Min(leftCount, readyCount); // portion for one iteration; if leftCount <= readyCount then this the final iteration
-                // The copy and the pointer advance are done under growthLocker so a growth cannot
-                // swap the buffer or reset readPtr in between.
+                // The count is taken again under growthLocker, with the copy and the pointer
+                // advance, so a growth cannot swap the buffer or reset readPtr in between; the
+                // count above may mix the old pointers with the new length.
                 lock(growthLocker) {
+                    int partCount = Math.Min(leftCount, GetReadyBytesCount()); // portion for one iteration; if leftCount <= readyCount then this the final iteration
                     CopyReadyBytes(dest, destOffset, partCount);
                     readPtr = (readPtr + partCount) % buffer.Length;
                     destOffset += partCount;

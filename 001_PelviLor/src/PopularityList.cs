@@ -192,6 +192,8 @@ namespace PelviLor
       using (Stream s = File.Open(file, FileMode.Open))
       {
         BinaryFormatter bf = new BinaryFormatter();
+        // Only the types of a saved pair list are built; a file holding any other type is refused.
+        bf.Binder = new ExpectedTypesBinder(typeof(List<KeyValuePair<TKey, TValue>>));
 
         pairList = (List<KeyValuePair<TKey, TValue>>)bf.Deserialize(s);
       }

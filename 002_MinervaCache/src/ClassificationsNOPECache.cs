@@ -191,6 +191,8 @@ namespace MinervaCache
                 using (System.IO.Stream pristream = System.IO.File.Open(file, System.IO.FileMode.Open))
                 {
                     BinaryFormatter formatter = new BinaryFormatter();
+                    // Only the types of a saved item list are built; any other type in the file is refused.
+                    formatter.Binder = new PelviLor.ExpectedTypesBinder(typeof(List<MinervaNOPEItem>));
                     List<MinervaNOPEItem> Lista = null;
 
                     try
