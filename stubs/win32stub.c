@@ -169,11 +169,13 @@ int SHGetFolderPath(void *hwndOwner, int folder, intptr_t token, uint32_t flags,
 }
 
 /* ---- advapi32: the registry calls, over Mono's own registry store. A key is a folder (names in
- * lower case) under LocalMachine; its values are in values.xml, as Mono writes them. ---- */
+ * lower case) under LocalMachine, or for HKEY_CURRENT_USER under ~/.mono/registry/CurrentUser as
+ * Mono keeps it; its values are in values.xml, as Mono writes them. ---- */
 
 typedef struct { char dir[4096]; } regkey;
 
 #define KEY_WOW64_32KEY 0x200
+#define HKEY_CURRENT_USER 0x80000001u
 
 int RegOpenKeyEx(uintptr_t hKey, const char *subKey, uint32_t options, int samDesired, uintptr_t *result)
 {
@@ -181,9 +183,12 @@ int RegOpenKeyEx(uintptr_t hKey, const char *subKey, uint32_t options, int samDe
     regkey *key = calloc(1, sizeof(regkey));
     size_t n;
     struct stat st;
-    (void)hKey; (void)options;
+    (void)options;
 
-    n = (size_t)snprintf(key->dir, sizeof key->dir, "%s/LocalMachine/", root && *root ? root : "/etc/mono/registry");
+    if (hKey == HKEY_CURRENT_USER)
+        n = (size_t)snprintf(key->dir, sizeof key->dir, "%s/.mono/registry/CurrentUser/", home());
+    else
+        n = (size_t)snprintf(key->dir, sizeof key->dir, "%s/LocalMachine/", root && *root ? root : "/etc/mono/registry");
     /* On 64-bit Windows the 32-bit view of SOFTWARE\X is SOFTWARE\Wow6432Node\X. */
     if ((samDesired & KEY_WOW64_32KEY) && strncasecmp(subKey, "software\\", 9) == 0) {
         n += (size_t)snprintf(key->dir + n, sizeof key->dir - n, "software/wow6432node/");

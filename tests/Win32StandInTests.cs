@@ -20,6 +20,7 @@ namespace Security.Tests
         {
             Registry.LocalMachine.DeleteSubKeyTree(Key, false);
             Registry.LocalMachine.DeleteSubKeyTree(Key32, false);
+            Registry.CurrentUser.DeleteSubKeyTree(Key, false);
         }
 
         [Fact]
@@ -77,6 +78,16 @@ namespace Security.Tests
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(Key))
                 Assert.Equal("otro", key.GetValue("Name"));
             Assert.Equal(64, RegistryWOW6432.GetRegKey64(Hive, Key, "Count"));
+
+            // The hive passed is the one read and written: here the current user's, not the machine's.
+            UIntPtr user = RegistryWOW6432.RegHive.MY_HKEY_CURRENT_USER;
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Key))
+                key.SetValue("Name", "usuario");
+            Assert.Equal("usuario", RegistryWOW6432.GetRegKey64(user, Key, "Name"));
+            Assert.True(RegistryWOW6432.SetRegKey64(user, Key, RegistryWOW6432.RegSAM.WOW64_64Key, "Name", "otro usuario"));
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(Key))
+                Assert.Equal("otro usuario", key.GetValue("Name"));
+            Assert.Equal("otro", RegistryWOW6432.GetRegKey64(Hive, Key, "Name"));
 
             Assert.Equal("", RegistryWOW6432.GetRegKey64(Hive, "SOFTWARE\\NoSuchKey", "Name"));
             Assert.False(RegistryWOW6432.SetRegKey64(Hive, "SOFTWARE\\NoSuchKey", RegistryWOW6432.RegSAM.WOW64_64Key, "Name", "x"));

@@ -221,27 +221,30 @@ namespace MinervaEntities
             string ADPath = string.Empty;
             try
             {
-                Forest currentForest = Forest.GetCurrentForest();
+                using (Forest currentForest = Forest.GetCurrentForest())
                 foreach (Domain domain in currentForest.Domains)
                 {
                     DirectoryContext directoryContext = new DirectoryContext(DirectoryContextType.Domain, domain.Name);
-                    Domain domain2 = Domain.GetDomain(directoryContext);
-                    string sDomainName = domain2.Name;
+                    string sDomainName;
+                    using (Domain domain2 = Domain.GetDomain(directoryContext))
+                        sDomainName = domain2.Name;
 
                     if (!(string.IsNullOrEmpty(sDomainName)))
                     {
                         string adPath = @"LDAP://" + sDomainName;
                         using (DirectoryEntry de = new DirectoryEntry(adPath))
+                        using (DirectorySearcher ds = new DirectorySearcher(de))
                         {
-                            DirectorySearcher ds = new DirectorySearcher(de);
                             ds.Filter = String.Format("(&(objectClass=computer)(sAMAccountName={0}$))",
                                 Dns.GetHostName());
                             ds.PropertiesToLoad.Add("dc");
                             ds.PropertiesToLoad.Add("ou");
-                            foreach (SearchResult sr in ds.FindAll())
+                            using (SearchResultCollection results = ds.FindAll())
+                            foreach (SearchResult sr in results)
                             {
-                                DirectoryEntry entry = sr.GetDirectoryEntry();
-                                string[] arrADPath = entry.Path.Split(',');
+                                string[] arrADPath;
+                                using (DirectoryEntry entry = sr.GetDirectoryEntry())
+                                    arrADPath = entry.Path.Split(',');
                                 List<string> dc = new List<string>();
                                 List<string> ou = new List<string>();
                                 foreach (string attr in arrADPath)
@@ -294,6 +297,8 @@ namespace MinervaEntities
         #endregion
 
         #region Private Structs
+        // RtlGetVersion fills the wide-character form of this structure.
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
         private struct OSVERSIONINFOEX
         {
             public uint dwOSVersionInfoSize;

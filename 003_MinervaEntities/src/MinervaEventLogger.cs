@@ -110,6 +110,7 @@ namespace MinervaEntities
             try
             {
                 eventLog.WriteEntry("MinervaEventLoggerStop", EventLogEntryType.Information);
+                eventLog.Dispose();
                 eventLog = null;
             }
             catch
@@ -130,11 +131,13 @@ namespace MinervaEntities
         {
             try
             {
-                // The first failed write ends the flush, and the remaining entries stay queued.
+                // The first failed write ends the flush, and that entry and the remaining ones stay
+                // queued: each leaves the queue only once it is written.
                 while (PendingEvents.Count > 0)
                 {
-                    MinervaEventLogEntry item = PendingEvents.Dequeue();
+                    MinervaEventLogEntry item = PendingEvents.Peek();
                     WriteDelayedEvent(item);
+                    PendingEvents.Dequeue();
                 }
             }
             catch
@@ -219,11 +222,12 @@ namespace MinervaEntities
                             }
                             catch
                             {
-                                // The lock is already held by this thread and is re-entrant, so
-                                // this appends the entry to the tail with its original time;
-                                // clearing eventLog ends the inner loop and forces a reopen on the
-                                // next tick.
-                                EnqueueEvent(item.time, item.line, item.type);
+                                // The lock is already held by this thread, so this appends the
+                                // entry to the tail with its original time, even once stopping has
+                                // begun, for the final flush; clearing eventLog ends the inner loop
+                                // and forces a reopen on the next tick.
+                                PendingEvents.Enqueue(item);
+                                eventLog.Dispose();
                                 eventLog = null;
                             }
                         }

@@ -118,7 +118,7 @@ namespace MinervaEntities
                 // Opens with only query rights plus the view flag. For example, QueryValue |
                 // WOW64_64Key gives 0x1 | 0x100 = 0x101. A result of 0 means success; any other
                 // result skips the read and falls through to returning String.Empty.
-                if (RegOpenKeyEx(RegHive.MY_HKEY_LOCAL_MACHINE, inKeyName, 0, (int)RegSAM.QueryValue | (int)in32or64key, out hKey) == 0)
+                if (RegOpenKeyEx(inHive, inKeyName, 0, (int)RegSAM.QueryValue | (int)in32or64key, out hKey) == 0)
                 {
                     int inSize = 0;
                     //check first for the type and size, then we get the value.
@@ -218,7 +218,7 @@ namespace MinervaEntities
                 // Opens with only set-value rights plus the view flag. The key must already exist,
                 // because RegOpenKeyEx does not create it, so a missing key makes this method
                 // return false.
-                if (RegOpenKeyEx(RegHive.MY_HKEY_LOCAL_MACHINE, inKeyName, 0, (int)RegSAM.SetValue | (int)in32or64key, out hKey) == 0)
+                if (RegOpenKeyEx(inHive, inKeyName, 0, (int)RegSAM.SetValue | (int)in32or64key, out hKey) == 0)
                 {//0 means success
                     // Type 1 is REG_SZ, so the value is always written as a string whatever its
                     // content.

@@ -19,7 +19,7 @@ namespace MinervaUpdater
                     ProcessStartInfo psi = new ProcessStartInfo();
                     psi.UseShellExecute = false;
                     psi.FileName = Path.Combine(launcherDir, "MinervaProductPatcher.exe");
-                    Process process = Process.Start(psi);
+                    using (Process process = Process.Start(psi))
                     if (process != null)
                     {
                         LastTime.TrySaveLastSearchDate("LastPatchTime");
