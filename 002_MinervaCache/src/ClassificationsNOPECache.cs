@@ -67,11 +67,11 @@ namespace MinervaCache
                 {
                     this.SaveToDisk(this.CacheFileName);
                 }
-                catch
+                catch (Exception ex)
                 {
-                    // Any failed save stops the backup thread for good; no later hourly save takes
-                    // place.
-                    receivedStop = true;
+                    // A failed save is logged and the next hour's save tries again; only the stop
+                    // event ends the thread.
+                    this.MinervaEventLog.WriteEvent("Cache backup failed: " + ex.Message, EventLogEntryType.Warning);
                 }
             } while (!receivedStop);
 
