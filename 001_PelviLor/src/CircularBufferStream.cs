@@ -134,7 +134,7 @@ namespace PelviLor {
                 // advance, so a growth cannot swap the buffer or reset readPtr in between; the
                 // count above may mix the old pointers with the new length.
                 lock(growthLocker) {
-                    int partCount = Math.Min(leftCount, GetReadyBytesCount()); // portion for one iteration; if leftCount <= readyCount then this the final iteration
+                    int partCount = Math.Min(leftCount, GetReadyBytesCount()); // portion for one iteration; if leftCount <= the count taken here then this is the final iteration
                     CopyReadyBytes(dest, destOffset, partCount);
                     readPtr = (readPtr + partCount) % buffer.Length;
                     destOffset += partCount;
