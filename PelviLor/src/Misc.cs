@@ -9,7 +9,7 @@ namespace PelviLor
     {
       byte[] buffer = new byte[16384];
       int read;
-      while ((read = source.Read(buffer, 0, 16384)) != 0)
+      while ((read = source.Read(buffer, 0, buffer.Length)) != 0)
         dest.Write(buffer, 0, read);
     }
 

@@ -94,8 +94,8 @@ namespace PelviLor
 
     public void Add(TKey key, TValue value)
     {
-      KeyValuePair<TKey, TValue> user = new KeyValuePair<TKey, TValue>(key, value);
-      LinkedListNode<KeyValuePair<TKey, TValue>> node = new LinkedListNode<KeyValuePair<TKey, TValue>>(user);
+      KeyValuePair<TKey, TValue> newPair = new KeyValuePair<TKey, TValue>(key, value);
+      LinkedListNode<KeyValuePair<TKey, TValue>> node = new LinkedListNode<KeyValuePair<TKey, TValue>>(newPair);
       LinkedListNode<KeyValuePair<TKey, TValue>> last;
       List<KeyValuePair<TKey, TValue>> unpopularPairList = new List<KeyValuePair<TKey, TValue>>();
 

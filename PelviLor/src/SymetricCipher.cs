@@ -53,10 +53,10 @@ namespace PelviLor
         {
           ICryptoTransform decryptor = rijAlg.CreateDecryptor(key, iv);
 
-          using (MemoryStream msEncrypt = new MemoryStream(cipherText))
-          using (CryptoStream csEncrypt = new CryptoStream(msEncrypt, decryptor, CryptoStreamMode.Read))
-          using (StreamReader swEncrypt = new StreamReader(csEncrypt))
-            return swEncrypt.ReadToEnd();
+          using (MemoryStream msDecrypt = new MemoryStream(cipherText))
+          using (CryptoStream csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Read))
+          using (StreamReader srDecrypt = new StreamReader(csDecrypt))
+            return srDecrypt.ReadToEnd();
         }
         finally
         {
