@@ -53,22 +53,22 @@ namespace MinervaEntities
                 throw new FileNotFoundException("Fichero no encontrado", filePath);
             }
 
-            XmlSerializer ns = new XmlSerializer(typeof(InstallReport));
+            XmlSerializer xs = new XmlSerializer(typeof(InstallReport));
 
-            using (XmlReader fs = XmlReader.Create(filePath))
+            using (XmlReader rdr = XmlReader.Create(filePath))
             {
-                return (InstallReport)ns.Deserialize(fs);
+                return (InstallReport)xs.Deserialize(rdr);
             }
         }
 
         public void Serialize(string fileName)
         {
-            XmlSerializer ns = new XmlSerializer(typeof(InstallReport));
+            XmlSerializer xs = new XmlSerializer(typeof(InstallReport));
 
             using (XmlTextWriter tw = new XmlTextWriter(fileName, Encoding.UTF8))
             {
                 tw.Formatting = Formatting.Indented;
-                ns.Serialize(tw, this);
+                xs.Serialize(tw, this);
             }
         }
     }

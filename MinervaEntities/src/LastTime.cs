@@ -30,10 +30,7 @@ namespace MinervaEntities
             //Calculo el tiempo en segundos que lleva el sistema arrancado
             long tiempoEncendido = counter / freq;
 
-            DateTime result = DateTime.Now;
-            result = result.AddSeconds(-tiempoEncendido);
-
-            return result;
+            return DateTime.Now.AddSeconds(-tiempoEncendido);
         }
 
         public static DateTime GetLastSearchDate(string sLastDate)

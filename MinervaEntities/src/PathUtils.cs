@@ -83,17 +83,11 @@ namespace MinervaEntities
                     throw new Exception("No se encontró Special Folder: " + specialFolder);
                 }
 
-                string completePath = string.Format("{0}{1}", specialFolderPath.ToString().Trim(), componentsPath.Trim());
-                
-
-                return completePath;
+                return string.Format("{0}{1}", specialFolderPath.ToString().Trim(), componentsPath.Trim());
             }
             else
             { 
-                string completePath = string.Format("{0}", componentsPath.Trim());
-                
-
-                return completePath;
+                return componentsPath.Trim();
             }
         }
 

@@ -109,7 +109,6 @@ namespace MinervaEntities
         /// <returns>the value stored in the key</returns>
         public static object GetRegKey64(UIntPtr inHive, string inKeyName, RegSAM in32or64key, string inPropertyName)
         {
-            string ret = String.Empty;
             UIntPtr hKey = UIntPtr.Zero;
             IntPtr pResultData = IntPtr.Zero;
 
@@ -197,7 +196,7 @@ namespace MinervaEntities
             // Reached on open failure, on a query failure, on a zero size, or on a value type with
             // no case above. In all these cases the result is an empty string rather than null, so
             // callers cannot tell a missing value from an empty one.
-            return ret;
+            return String.Empty;
         }
 
         /// <summary>
@@ -220,9 +219,8 @@ namespace MinervaEntities
                 // return false.
                 if (RegOpenKeyEx(inHive, inKeyName, 0, (int)RegSAM.SetValue | (int)in32or64key, out hKey) == 0)
                 {//0 means success
-                    // Type 1 is REG_SZ, so the value is always written as a string whatever its
-                    // content.
-                    uint type = 1;//REG_SZ
+                    // The value is always written as REG_SZ, a string, whatever its content.
+                    uint type = (uint)RegistryValueKind.String;
                     // The length counts the terminating null. For example, "abc" gives a size of
                     // 4.
                     uint dataSize = (uint)(inValue.Length + 1);//1=NULL char

@@ -14,8 +14,7 @@ namespace MinervaEntities
             provider.Padding = PaddingMode.PKCS7;
             provider.KeySize = provider.LegalKeySizes[provider.LegalKeySizes.Length-1].MinSize;
             provider.GenerateKey();
-            string base64Key = Convert.ToBase64String(provider.Key);
-            return base64Key;
+            return Convert.ToBase64String(provider.Key);
         }
 
         public static string GenerateKey(string key)
@@ -26,15 +25,14 @@ namespace MinervaEntities
             provider.Padding = PaddingMode.PKCS7;
             provider.KeySize = provider.LegalKeySizes[provider.LegalKeySizes.Length - 1].MinSize;
 
-            byte[] Base64DecodeSuperKey = new byte[provider.Key.Length];
+            byte[] keyBytes = new byte[provider.Key.Length];
             for (int i = 0; i < provider.Key.Length; i++)
             {
                 char c = key[i % key.Length];
-                Base64DecodeSuperKey[i] = Convert.ToByte(c);
+                keyBytes[i] = Convert.ToByte(c);
             }
-            
-            string base64Key = Convert.ToBase64String(Base64DecodeSuperKey);
-            return base64Key.ToString(); ;
+
+            return Convert.ToBase64String(keyBytes);
         }
 
         /// <summary>
@@ -43,10 +41,10 @@ namespace MinervaEntities
         /// </summary>
         public static string Encrypt(string text, string key)
         {
-            byte[]	buffer	= System.Text.Encoding.UTF8.GetBytes(key);
-            byte[] buffer2 = System.Text.Encoding.UTF8.GetBytes(text);
-            var bXorB2 = Execute(buffer2, buffer, MethodType.Encrypt);
-            return Convert.ToBase64String(bXorB2, 0, bXorB2.Length);
+            byte[] keyBytes = System.Text.Encoding.UTF8.GetBytes(key);
+            byte[] textBytes = System.Text.Encoding.UTF8.GetBytes(text);
+            var encrypted = Execute(textBytes, keyBytes, MethodType.Encrypt);
+            return Convert.ToBase64String(encrypted, 0, encrypted.Length);
         }
 
 
@@ -56,12 +54,11 @@ namespace MinervaEntities
         /// </summary>
         public static void Decrypt(string currentFile, string key)
         {
-            string newFile = currentFile;
-            string sKeyBase64 = File.ReadAllText(currentFile);
-            byte[] buffer = System.Text.Encoding.UTF8.GetBytes(key);
-            byte[] bufferCodificado = Convert.FromBase64String(sKeyBase64);
-            var bXorB2Password = Execute(bufferCodificado, buffer, MethodType.Decrypt);
-            File.WriteAllText(newFile, System.Text.Encoding.UTF8.GetString(bXorB2Password));
+            string contentBase64 = File.ReadAllText(currentFile);
+            byte[] keyBytes = System.Text.Encoding.UTF8.GetBytes(key);
+            byte[] bufferCodificado = Convert.FromBase64String(contentBase64);
+            var decrypted = Execute(bufferCodificado, keyBytes, MethodType.Decrypt);
+            File.WriteAllText(currentFile, System.Text.Encoding.UTF8.GetString(decrypted));
         }
 
 

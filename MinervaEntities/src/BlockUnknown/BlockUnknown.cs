@@ -159,22 +159,22 @@ namespace BlockUnknown
                     entryKey.SetValue("LimitSizeRules", LimitSizeRules, RegistryValueKind.DWord);
                     entryKey.SetValue("Fileage", Fileage, RegistryValueKind.DWord);
 
-                    String ToArray = String.Join(Separator, this.FoldersHriskList);
-                    entryKey.SetValue("FoldersHrisk", ToArray == null ? "" : ToArray, RegistryValueKind.String);
+                    String joined = String.Join(Separator, this.FoldersHriskList);
+                    entryKey.SetValue("FoldersHrisk", joined == null ? "" : joined, RegistryValueKind.String);
 
-                    ToArray = String.Join(Separator, this.FoldersMriskList);
-                    entryKey.SetValue("FoldersMrisk", ToArray == null ? "" : ToArray, RegistryValueKind.String);
+                    joined = String.Join(Separator, this.FoldersMriskList);
+                    entryKey.SetValue("FoldersMrisk", joined == null ? "" : joined, RegistryValueKind.String);
 
-                    ToArray = String.Join(Separator, this.UnitRiskList);
-                    entryKey.SetValue("UnitListRisk", ToArray == null ? "" : ToArray, RegistryValueKind.String);
+                    joined = String.Join(Separator, this.UnitRiskList);
+                    entryKey.SetValue("UnitListRisk", joined == null ? "" : joined, RegistryValueKind.String);
 
-                    ToArray = String.Join(Separator, this.FilesCriptList);
-                    entryKey.SetValue("FilesCript", ToArray == null ? "" : ToArray, RegistryValueKind.String);
+                    joined = String.Join(Separator, this.FilesCriptList);
+                    entryKey.SetValue("FilesCript", joined == null ? "" : joined, RegistryValueKind.String);
 
                     entryKey.SetValue("ApplyExclusionsFileScript", ApplyExclusionsFileScript ? 1 : 0, RegistryValueKind.DWord);
 
-                    ToArray = JoinUInt32List(this.StateList);
-                    entryKey.SetValue("State", ToArray == null ? "" : ToArray, RegistryValueKind.String);
+                    joined = JoinUInt32List(this.StateList);
+                    entryKey.SetValue("State", joined == null ? "" : joined, RegistryValueKind.String);
                 }
             }
             catch 
