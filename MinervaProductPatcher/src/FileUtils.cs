@@ -10,18 +10,18 @@ namespace MinervaProductPatcher
 {
     class FileUtils
     {
-        public static void DeleteDirectorySilent(string path, int numRetires, bool DeleteOnRebootIfFail)
+        public static void DeleteDirectorySilent(string path, int numRetries, bool DeleteOnRebootIfFail)
         {
             // Subfolders are emptied first, because Directory.Delete without recursion fails on a
             // folder that is not empty.
             foreach (var dir in Directory.GetDirectories(path))
             {
-                DeleteDirectorySilent(dir, numRetires, DeleteOnRebootIfFail);
+                DeleteDirectorySilent(dir, numRetries, DeleteOnRebootIfFail);
             }
             foreach (var FileToDel in Directory.GetFiles(path))
             {
                 
-                if (!TryDeleteFileWithRetries(FileToDel, numRetires))
+                if (!TryDeleteFileWithRetries(FileToDel, numRetries))
                 {
                     if (DeleteOnRebootIfFail)
                     {
